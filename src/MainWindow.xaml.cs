@@ -173,19 +173,21 @@ namespace PhotoExifEditor
 
                         Photo_Exif_Editor.Etc_1.Exif_Lib.ExifData newJpegInfo = new Photo_Exif_Editor.Etc_1.Exif_Lib.ExifData(file.FullName);
 
-                        // Both branches do the same thing, so the new date is written whether or
-                        // not the tag already existed.
+                        // Both branches write the new date whether or not the tag already existed;
+                        // they differ only in the log line, which names the old date where there was one.
                         if (newJpegInfo.GetTagValue(ExifTag.DateTimeOriginal, out dateTimeValue, ExifDateFormat.DateAndTime))
                         {
                             newJpegInfo.SetTagValue(ExifTag.DateTimeOriginal, dNewTaken_DateTime, ExifDateFormat.DateAndTime);
 
                             newJpegInfo.Save(strDestFilePath);
+                            File.AppendAllText(strDestFolderPath + @"\ZZZZ_Log.txt", strDestFileName + " : " + dateTimeValue.ToString("yyyy-MM-dd HH:mm:ss") + " -> " + dNewTaken_DateTime.ToString("yyyy-MM-dd HH:mm:ss") + Environment.NewLine);
                         }
                         else
                         {
                             newJpegInfo.SetTagValue(ExifTag.DateTimeOriginal, dNewTaken_DateTime, ExifDateFormat.DateAndTime);
 
                             newJpegInfo.Save(strDestFilePath);
+                            File.AppendAllText(strDestFolderPath + @"\ZZZZ_Log.txt", strDestFileName + " : (no shooting date) -> " + dNewTaken_DateTime.ToString("yyyy-MM-dd HH:mm:ss") + Environment.NewLine);
                         }
 
                         ddd = ddd + 1;

@@ -55,8 +55,13 @@ namespace PhotoExifEditor
                 return;
             }
 
-            // Opens the log file with its associated program; if the file does not exist,
-            // Process.Start throws and nothing catches it here.
+            if (!File.Exists(strDestFolderPath + @"\ZZZZ_Log.txt"))
+            {
+                System.Windows.MessageBox.Show("There is no log in this folder yet; Run writes one.");
+                return;
+            }
+
+            // Opens the log file with its associated program.
             System.Diagnostics.Process.Start(strDestFolderPath + @"\ZZZZ_Log.txt");
            
         }
@@ -201,9 +206,11 @@ namespace PhotoExifEditor
             {
                 // The first failing file ends the whole batch; files already saved stay written.
                 System.Windows.MessageBox.Show("Error" + ex.ToString());
+                this.tbProgressbar.Text = "An error stopped the run; only the photos before it were changed.";
+                return;
             }
 
-            // Runs after an error too, so a full bar does not mean every photo was changed.
+            // Reached only when no photo failed.
             progressBar1.Value = fi.Length;
             this.tbProgressbar.Text = "The date and time of the photo has been changed.";
         }

@@ -138,9 +138,9 @@ namespace PhotoExifEditor
             string strDestFilePath = "";
             string strDestFileExt = "";
 
-            DirectoryInfo aa = new DirectoryInfo(strSrcFolderPath);
+            DirectoryInfo diSrcFolder = new DirectoryInfo(strSrcFolderPath);
             // Not recursive: only files directly in the source folder are read.
-            FileInfo[] fi = aa.GetFiles();
+            FileInfo[] fi = diSrcFolder.GetFiles();
 
              
             progressBar1.Minimum = 0;
@@ -153,7 +153,7 @@ namespace PhotoExifEditor
 
 
 
-            double ddd = 0; // 증가 막대기 초깃값을 설정한다. 
+            double dProgressValue = 0; // 증가 막대기 초깃값을 설정한다. 
             this.tbProgressbar.Text = "The program is currently changing the date and time of the photo.";
 
             // ProgressBar1 프롤그레스바에 대한 값을 조정할 때 Thread 충돌이 발생하여
@@ -195,10 +195,10 @@ namespace PhotoExifEditor
                             File.AppendAllText(strDestFolderPath + @"\ZZZZ_Log.txt", strDestFileName + " : (no shooting date) -> " + dNewTaken_DateTime.ToString("yyyy-MM-dd HH:mm:ss") + Environment.NewLine);
                         }
 
-                        ddd = ddd + 1;
+                        dProgressValue = dProgressValue + 1;
                         // Running at Background priority lets the window repaint between files,
                         // since the loop runs on the UI thread.
-                        progressBar1.Dispatcher.Invoke(updatePbDelegate, System.Windows.Threading.DispatcherPriority.Background, new object[] { System.Windows.Controls.ProgressBar.ValueProperty, ddd });
+                        progressBar1.Dispatcher.Invoke(updatePbDelegate, System.Windows.Threading.DispatcherPriority.Background, new object[] { System.Windows.Controls.ProgressBar.ValueProperty, dProgressValue });
                     }
                 }
             }

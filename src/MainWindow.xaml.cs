@@ -230,7 +230,7 @@ namespace PhotoExifEditor
             // A cleared picker does not reset the stored date.
             if (this.dtpNewTaken_DateTime.Value.HasValue)
             {
-                dNewTaken_DateTime = this.dtpNewTaken_DateTime.Value.Value; ;
+                dNewTaken_DateTime = this.dtpNewTaken_DateTime.Value.Value;
             }
         }
     }

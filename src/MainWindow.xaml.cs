@@ -46,7 +46,7 @@ namespace PhotoExifEditor
             this.tbProgressbar.Text = "";
         }
 
-        private void MenuItem_Save_Log_Click(object sender, RoutedEventArgs e)
+        private void MenuItem_Open_Log_Click(object sender, RoutedEventArgs e)
         {
             if (this.txtDestFolder_Path.Text == "")
             {

@@ -55,14 +55,15 @@ namespace PhotoExifEditor
                 return;
             }
 
-            if (!File.Exists(strDestFolderPath + @"\ZZZZ_Log.txt"))
+            string strLogFilePath = strDestFolderPath + @"\ZZZZ_Log.txt";
+            if (!File.Exists(strLogFilePath))
             {
                 System.Windows.MessageBox.Show("There is no log in this folder yet; Run writes one.");
                 return;
             }
 
             // Opens the log file with its associated program.
-            System.Diagnostics.Process.Start(strDestFolderPath + @"\ZZZZ_Log.txt");
+            System.Diagnostics.Process.Start(strLogFilePath);
            
         }
 
